@@ -186,8 +186,9 @@ namespace Bootstrap
 
         /// <summary>
         /// Builds the locale in three steps. The language code comes from the argument, or else
-        /// from the InstallLanguage value under the machine's Uninstall key, or else from the
-        /// current thread culture; it is lowercased into Command.LanguageCode. The matching
+        /// from the InstallLanguage value in this program's own entry under the machine's Uninstall
+        /// key, where Control.Install writes it, or else from the current thread culture; it is
+        /// lowercased into Command.LanguageCode. The matching
         /// "Locale_&lt;code&gt;" library is then loaded, with "en-us" as the fallback. RegistryCode
         /// is read from the Locale value of two vendor keys under Software, where the second key,
         /// when present, overrides the first; if neither supplies a value, RegistryCode is derived
@@ -200,9 +201,9 @@ namespace Bootstrap
                 try
                 {
                     {
-                        String InstalledKey = "Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
+                        String InstalledKey = "Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{95129D61-FF52-4FA8-A403-3E31FC5D9696}";
                         RegistryKey Reginstalled = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).OpenSubKey(InstalledKey, true);
-                        Command.LanguageCode = Reginstalled.GetValue("InstallLanguage") == null ? null : Reginstalled.GetValue("InstallLanguage").ToString();
+                        Command.LanguageCode = Reginstalled?.GetValue("InstallLanguage")?.ToString();
                         Reginstalled = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).OpenSubKey("Software\\Phoenix360", true);
                         if (Reginstalled != null)
                             returnObject.RegistryCode = Reginstalled.GetValue("Locale") == null ? null : Reginstalled.GetValue("Locale").ToString();
