@@ -37,7 +37,8 @@ namespace Bootstrap
         public static bool SelfDestruct = false;
         public static string InstallationTarget;
         public static List<Product> DetectedProductsList;
-        public static BootstrapPlugin CleanupPlugin;
+        // Set before any product audit, since the audit of a folder goes through it too.
+        public static BootstrapPlugin CleanupPlugin = new BootstrapPlugin("Cleanup");
         public static string LogFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), TalneniaFolderPaths.CompanyNameFolder, "Bootstrap.log");
 
         private const string Usage = "Usage: Bootstrap.exe [-i | -u | -p | -x | -a [WHAT]] [-g] [-l CODE] [-k KEY] [-s CODE] [-o TEXT] [-t] [-c] [-d]";

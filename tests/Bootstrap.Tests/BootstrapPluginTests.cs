@@ -1,0 +1,44 @@
+using System;
+using Xunit;
+
+namespace Bootstrap.Tests
+{
+    public class BootstrapPluginTests
+    {
+        public BootstrapPluginTests()
+        {
+            Plugins.Attach();
+        }
+
+        private static string Resolve(string name)
+        {
+            return BootstrapPlugin.PluginResolveHandler(null, new ResolveEventArgs(name))?.GetName().Name;
+        }
+
+        [Fact]
+        public void ResolveHandlerServesLibrariesFromResources()
+        {
+            Assert.Equal("InstallerSMUD", Resolve("InstallerSCU, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"));
+            Assert.Equal("Cleanup", Resolve("Cleanup"));
+            Assert.Null(Resolve("Cleanup.resources, Version=1.0.0.0, Culture=en-US, PublicKeyToken=null"));
+            Assert.Null(Resolve("NoSuchLibrary"));
+        }
+
+        [Fact]
+        public void BrandingInDebugModeIsDefault()
+        {
+            Command.DebugMode = true;
+            try
+            {
+                Command.InitializeBrand();
+                Assert.Equal("DEFAULT", Command.Brand.ShortName);
+            }
+            finally
+            {
+                Command.DebugMode = false;
+            }
+            Command.InitializeBrand();
+            Assert.NotEqual("DEFAULT", Command.Brand.ShortName);
+        }
+    }
+}
