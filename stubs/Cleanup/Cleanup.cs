@@ -15,7 +15,7 @@ namespace Cleanup
     public class ProductVersion
     {
         private readonly string Text;
-        public Version Parsed { get; private set; }
+        internal Version Parsed { get; private set; }
 
         public ProductVersion(string text)
         {

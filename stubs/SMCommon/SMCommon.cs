@@ -13,7 +13,7 @@ namespace SMCommon
         {
             public static void TrackException(Exception exception)
             {
-                File.AppendAllText(Path.Combine(Path.GetTempPath(), "telemetry.log"), String.Format("{0:u}\tEXCEPTION\t{1}{2}", DateTime.Now, exception, Environment.NewLine));
+                File.AppendAllText(Path.Combine(Path.GetTempPath(), "telemetry.log"), String.Format("{0:u}\tEXCEPTION\t{1}{2}", DateTime.Now, exception.ToString().Replace("\r", "").Replace("\n", " | "), Environment.NewLine));
             }
         }
     }

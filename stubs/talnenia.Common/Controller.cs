@@ -44,7 +44,7 @@ namespace talnenia.Controller
             File.AppendAllText(Path.Combine(Path.GetTempPath(), "telemetry.log"), String.Format(
                 "{0:u}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}{9}", DateTime.Now, name, installEvent.Version,
                 installEvent.InstallType, installEvent.InstallResult, installEvent.InstallLocation,
-                installEvent.VersionFrom, installEvent.SerialNumber, details, Environment.NewLine));
+                installEvent.VersionFrom, installEvent.SerialNumber, details.Replace("\r", "").Replace("\n", " | "), Environment.NewLine));
         }
     }
 

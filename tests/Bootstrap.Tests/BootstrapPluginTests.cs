@@ -25,20 +25,18 @@ namespace Bootstrap.Tests
         }
 
         [Fact]
-        public void BrandingInDebugModeIsDefault()
+        public void BrandTakesDebugModeSerialKeyAndSourceCodeFromCommandLine()
         {
-            Command.DebugMode = true;
-            try
-            {
-                Command.InitializeBrand();
-                Assert.Equal("DEFAULT", Command.Brand.ShortName);
-            }
-            finally
-            {
-                Command.DebugMode = false;
-            }
+            new Command(new[] { "-d", "-k", "KEY-1", "-s", "SRC" });
+            Command.InitializeBrand();
+            Assert.Equal("DEFAULT", Command.Brand.ShortName);
+            Assert.Equal("KEY-1", Command.Brand.SerialKey);
+            Assert.Equal("SRC", Command.Brand.SourceCode);
+
+            new Command(new string[0]);
             Command.InitializeBrand();
             Assert.NotEqual("DEFAULT", Command.Brand.ShortName);
+            Assert.Null(Command.Brand.SerialKey);
         }
     }
 }
