@@ -22,25 +22,22 @@ namespace Bootstrap.Tests
         {
             string legacy = Uninstall + "{BF979795-8FC8-4FB5-AC26-CC753CA140BE}";
             string own = Uninstall + "{95129D61-FF52-4FA8-A403-3E31FC5D9696}";
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(legacy))
+            using (new NewRegistryKey(legacy))
+            using (new NewRegistryKey(own))
             {
-                key.SetValue("DisplayName", "Legacy Mechanic");
-                key.SetValue("DisplayVersion", "17.0.3");
-            }
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(own))
-                key.SetValue("DisplayVersion", "21.0.0.1");
-            try
-            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(legacy, true))
+                {
+                    key.SetValue("DisplayName", "Legacy Mechanic");
+                    key.SetValue("DisplayVersion", "17.0.3");
+                }
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(own, true))
+                    key.SetValue("DisplayVersion", "21.0.0.1");
+
                 Command.DetectedProductsList = null;
                 Assert.Equal(0, new Command(new[] { "-a" }).Process());
                 Assert.Contains("Detected Installation: Legacy Mechanic v17.0.3", Plugins.WaitForLog("Detected Installation"));
                 Assert.Equal(new[] { "SM17.0" }, Command.DetectedProductsList.Select(p => p.Name));
-            }
-            finally
-            {
                 Command.DetectedProductsList = null;
-                Registry.LocalMachine.DeleteSubKeyTree(legacy, false);
-                Registry.LocalMachine.DeleteSubKeyTree(own, false);
             }
         }
 
@@ -67,17 +64,15 @@ namespace Bootstrap.Tests
         [Fact]
         public void AddProductWritesBrandEcommIdOnceThenRefuses()
         {
-            try
+            Command.InitializeBrand();
+            string product = @"Software\talnenia technologies\entinf\" + Command.Brand.ProductID;
+            using (new NewRegistryKey(product))
             {
                 Assert.Equal(0, new Command(new[] { "-p" }).Process());
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\talnenia technologies\entinf\" + Command.Brand.ProductID))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(product))
                     Assert.Equal(Command.Brand.EcommID.ToLower(), key.GetValue("eeci"));
 
                 Assert.Equal(-1, new Command(new[] { "-p" }).Process());
-            }
-            finally
-            {
-                Registry.LocalMachine.DeleteSubKeyTree(@"Software\talnenia technologies", false);
             }
         }
 

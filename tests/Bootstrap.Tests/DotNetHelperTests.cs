@@ -12,25 +12,32 @@ namespace Bootstrap.Tests
             Plugins.Attach();
         }
 
-        private static void SetRelease(int release)
+        // Each value is written through a key of its own: Mono's registry shows it to other
+        // readers once that key is closed.
+        private static void SetRelease(object release)
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Full))
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Full, true))
                 key.SetValue("Release", release, RegistryValueKind.DWord);
         }
 
         [Fact]
         public void SupportsDotNet462NeedsRelease394802()
         {
-            try
+            using (new NewRegistryKey(Full))
             {
-                SetRelease(394801);
-                Assert.False(DotNetHelper.SupportsDotNet462());
-                SetRelease(394802);
-                Assert.True(DotNetHelper.SupportsDotNet462());
-            }
-            finally
-            {
-                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\NET Framework Setup", false);
+                object before = Registry.LocalMachine.OpenSubKey(Full).GetValue("Release");
+                try
+                {
+                    SetRelease(394801);
+                    Assert.False(DotNetHelper.SupportsDotNet462());
+                    SetRelease(394802);
+                    Assert.True(DotNetHelper.SupportsDotNet462());
+                }
+                finally
+                {
+                    if (before != null)
+                        SetRelease(before);
+                }
             }
         }
     }

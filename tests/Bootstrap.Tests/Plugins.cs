@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using Bootstrap;
+using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -44,6 +45,31 @@ namespace Bootstrap.Tests
                         log = reader.ReadToEnd();
             }
             return log;
+        }
+    }
+
+    /// <summary>
+    /// A key under HKEY_LOCAL_MACHINE for a test: at the end, the part of its path that the test
+    /// created is removed again.
+    /// </summary>
+    sealed class NewRegistryKey : IDisposable
+    {
+        private readonly string Created;
+
+        public NewRegistryKey(string path)
+        {
+            string[] parts = path.Split('\\');
+            for (int i = 1; i <= parts.Length && Created == null; i++)
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(String.Join("\\", parts, 0, i)))
+                    if (key == null)
+                        Created = String.Join("\\", parts, 0, i);
+            Registry.LocalMachine.CreateSubKey(path).Close();
+        }
+
+        public void Dispose()
+        {
+            if (Created != null)
+                Registry.LocalMachine.DeleteSubKeyTree(Created, false);
         }
     }
 }
