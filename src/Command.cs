@@ -209,7 +209,6 @@ namespace Bootstrap
 
         public static void InitializeCleanupPlugin()
         {
-            CleanupPlugin = new BootstrapPlugin("Cleanup");
             // The products are shut down before anything but an audit.
             DetectedProductsList = CleanupPlugin.invoke_Cleanup_auditSystem(Mode != "AUDIT");
         }

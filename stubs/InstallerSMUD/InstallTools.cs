@@ -112,7 +112,21 @@ namespace InstallerCommon
 
         public void DeleteRegistries(RegistryHive hive, string path)
         {
-            foreach (RegistryView view in new[] { RegistryView.Registry32, RegistryView.Default })
+            DeleteKeyTree(hive, path, RegistryView.Registry32, RegistryView.Default);
+        }
+
+        public void RemoveLegacyUninstallEntryProduct(string key, bool flag)
+        {
+            string path = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + key;
+            if (flag)
+                DeleteKeyTree(RegistryHive.LocalMachine, path, RegistryView.Default, RegistryView.Registry32);
+            else
+                DeleteKeyTree(RegistryHive.LocalMachine, path, RegistryView.Default);
+        }
+
+        private void DeleteKeyTree(RegistryHive hive, string path, params RegistryView[] views)
+        {
+            foreach (RegistryView view in views)
             {
                 try
                 {
@@ -124,26 +138,6 @@ namespace InstallerCommon
                 }
             }
             Report(String.Format("Deleted Registry: {0}", path));
-        }
-
-        public void RemoveLegacyUninstallEntryProduct(string key, bool flag)
-        {
-            string path = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + key;
-            List<RegistryView> views = new List<RegistryView> { RegistryView.Default };
-            if (flag)
-                views.Add(RegistryView.Registry32);
-            foreach (RegistryView view in views)
-            {
-                try
-                {
-                    RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view).DeleteSubKeyTree(path, false);
-                }
-                catch (Exception ex)
-                {
-                    Report(String.Format("Could Not Remove Uninstall Entry {0}: {1}", key, ex.Message));
-                }
-            }
-            Report(String.Format("Removed Uninstall Entry: {0}", key));
         }
 
         public void DeleteDesktopShortcuts(string name)

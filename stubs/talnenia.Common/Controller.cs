@@ -5,7 +5,6 @@
  * no licence and refuses every activation, and it has no URL to give.
  */
 using System;
-using System.Diagnostics;
 using System.IO;
 using talnenia.EntitlementDefinitions;
 
@@ -52,7 +51,7 @@ namespace talnenia.Controller
     {
         public static bool IsProcessRunning(string name)
         {
-            return Process.GetProcessesByName(name).Length > 0;
+            return talnenia.Common.CommonUtil.IsProcessRunning(name);
         }
     }
 
