@@ -39,7 +39,7 @@ namespace Bootstrap.Properties
 
         internal static global::System.Drawing.Icon sm
         {
-            get { return (global::System.Drawing.Icon)ResourceManager.GetObject("sm", resourceCulture); }
+            get { return new global::System.Drawing.Icon(new global::System.IO.MemoryStream((byte[])ResourceManager.GetObject("sm", resourceCulture))); }
         }
     }
 }

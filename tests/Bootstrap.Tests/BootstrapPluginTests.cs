@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Resources;
 using Xunit;
 
 namespace Bootstrap.Tests
@@ -22,6 +25,19 @@ namespace Bootstrap.Tests
             Assert.Equal("Cleanup", Resolve("Cleanup"));
             Assert.Null(Resolve("Cleanup.resources, Version=1.0.0.0, Culture=en-US, PublicKeyToken=null"));
             Assert.Null(Resolve("NoSuchLibrary"));
+        }
+
+        [Fact]
+        public void ResourcesAreReadableByMscorlibAlone()
+        {
+            var keys = new List<string>();
+            using (var stream = typeof(Command).Assembly.GetManifestResourceStream("Bootstrap.Properties.Resources.resources"))
+            using (var reader = new ResourceReader(stream))
+                foreach (DictionaryEntry entry in reader)
+                    keys.Add((string)entry.Key);
+            Assert.Contains("Installer", keys);
+            Assert.Contains("talnenia_Common", keys);
+            Assert.Contains("sm", keys);
         }
 
         [Fact]
