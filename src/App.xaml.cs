@@ -19,6 +19,7 @@ using System.Windows.Threading;
 using System.IO;
 using InstallerCommon;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 namespace Bootstrap
 {
@@ -110,7 +111,9 @@ namespace Bootstrap
                 Command _command = new Command(Args);
 
                 //system mechanic runs from windows temp
-                if (Command.Mode == "UNINSTALL" && RunCopy(String.Join(" ", Args), _command))
+                // Each argument is quoted, its backslashes before a quote or the end doubled, so
+                // that the copy reads the same arguments.
+                if (Command.Mode == "UNINSTALL" && RunCopy(String.Join(" ", Args.Select(a => "\"" + Regex.Replace(Regex.Replace(a, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"")), _command))
                     System.Environment.Exit(0);
       
                 // A return code of 1 leaves the process running. Any other code exits with that
@@ -129,15 +132,16 @@ namespace Bootstrap
         }
 
         /// <summary>
-        /// Copies the running executable to bootstrap.exe in a fixed folder under common
-        /// application data and starts the copy elevated with the same arguments. It returns true
-        /// once the copy is made and a start has been attempted. When this process already is that
-        /// copy, deleting its own running file throws, and the catch returns false.
+        /// Copies the running executable to bootstrap.exe in a fixed folder under the user's own
+        /// temp folder, which other users cannot write, and starts the copy elevated with the same
+        /// arguments. It returns true once the copy is made and started. When this process already
+        /// is that copy, deleting its own running file throws, and the catch returns false; so does
+        /// a start that fails or is declined, and the command then runs here.
         /// </summary>
         private bool RunCopy(string args, Command c){
             try
             {
-                string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "{95129D61-FF52-4FA8-A403-3E31FC5D9696}");
+                string path = Path.Combine(Path.GetTempPath(), "{95129D61-FF52-4FA8-A403-3E31FC5D9696}");
                 string rootExecuteName = Assembly.GetEntryAssembly().Location;
                 string sysExecuteName = Path.Combine(path, "bootstrap.exe");
                 if (File.Exists(sysExecuteName))
@@ -146,8 +150,7 @@ namespace Bootstrap
                 {
                     Directory.CreateDirectory(path);
                     File.Copy(rootExecuteName, sysExecuteName);
-                    ExecuteProcess(sysExecuteName, args);
-                    return true;
+                    return ExecuteProcess(sysExecuteName, args) != null;
                 }
             }
             catch{ }
