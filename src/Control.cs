@@ -118,6 +118,7 @@ namespace Bootstrap
             }
 
             MyAbortEvent.Reset();
+            MyAbortEvent.Close();
 
         }
 
@@ -1900,7 +1901,7 @@ namespace Bootstrap
                 {// Start page
                     Process process = Process.Start(redirectString);
                     int delay = 0;
-                    while (delay++ < 12 && !process.HasExited)
+                    while (delay++ < 12 && process != null && !process.HasExited)
                     {
                         Thread.Sleep(400);
                     }
@@ -1952,7 +1953,7 @@ namespace Bootstrap
 
                     Process topWindowProcess = InstallTools.GetForegroundProcess();
 
-                    if (topWindowProcess.MainModule.FileName == browserPath)
+                    if (String.Equals(topWindowProcess.MainModule.FileName, browserPath, StringComparison.OrdinalIgnoreCase))
                     {
                         RaiseControlEvent("Browser Chat Detected As Foreground Window, Proceeding To Resize", 0, 10, false);
                         InstallerCommon.InstallTools.NativeRect parentRect = InstallTools.GetWindowRect(SM);
@@ -2234,7 +2235,7 @@ namespace Bootstrap
             try
             {
                 System.Drawing.Icon iconRes = Bootstrap.Properties.Resources.sm;
-                using (FileStream fsrc = new FileStream(iconPath, FileMode.OpenOrCreate))
+                using (FileStream fsrc = new FileStream(iconPath, FileMode.Create))
                 {
                     iconRes.Save(fsrc);
                     fsrc.Flush();
@@ -2259,7 +2260,7 @@ namespace Bootstrap
 
                 string p360Path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), _iolotechnologiesFolderName);
                 DirectoryInfo dInfo = new DirectoryInfo(p360Path);
-                FileSystemAccessRule accessRule = new FileSystemAccessRule(@".\Users", FileSystemRights.FullControl, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
+                FileSystemAccessRule accessRule = new FileSystemAccessRule(@".\Users", FileSystemRights.ReadAndExecute, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                                                                            PropagationFlags.None, AccessControlType.Allow);
                 DirectorySecurity dSecurity = null;
 
@@ -2437,8 +2438,9 @@ namespace Bootstrap
             // Refresh the Windows Explorer so we can see the Start Menu and Desktop icon when we display them
             Process[] explorerProc = Process.GetProcessesByName("explorer");
 
-            // Restart the Explorer since it might have crashed
-            while (explorerProc.Length == 0)
+            // Restart the Explorer since it might have crashed, five times at most
+            int explorerRestarts = 0;
+            while (explorerProc.Length == 0 && explorerRestarts++ < 5)
             {
                 this.RaiseControlEvent(String.Format("INSTALL Restarting Explorer"), percentComplete++, 10, false);
                 Process.Start("explorer.exe");
@@ -2456,9 +2458,9 @@ namespace Bootstrap
                     RegistryKey params32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                     if (params32 != null)
                     {
-                        params32.DeleteSubKeyTree(@"Software\Phoenix360");
-                        params32.DeleteSubKeyTree(_phoenixBaseKey);
-                        params32.DeleteSubKeyTree(_phoenixBaseKey);
+                        params32.DeleteSubKeyTree(@"Software\Phoenix360", false);
+                        params32.DeleteSubKeyTree(_phoenixBaseKey, false);
+                        params32.DeleteSubKeyTree(_phoenixBaseKey, false);
                         this.RaiseControlEvent(String.Format("Deleted Old 32-bit Registry Keys"), 0, 10, false);
                     }
                 }
