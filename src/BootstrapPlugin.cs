@@ -66,13 +66,15 @@ namespace Bootstrap
             {
                 if (ResourceNameCache == null)
                 {
-                    ResourceNameCache = new List<string>();
+                    List<string> names = new List<string>();
                     // Enumerates the resource set for the current UI culture, creating it and
-                    // falling back to parent cultures as needed, and records every key.
+                    // falling back to parent cultures as needed, and records every key. The cache
+                    // is shared only once it is whole, since another thread may resolve meanwhile.
                     foreach (DictionaryEntry rs in Bootstrap.Properties.Resources.ResourceManager.GetResourceSet(CultureInfo.CurrentUICulture, true, true))
                     {
-                        ResourceNameCache.Add(rs.Key.ToString());
+                        names.Add(rs.Key.ToString());
                     }
+                    ResourceNameCache = names;
                 }
 
                 String key = new AssemblyName(args.Name).Name.Replace(".", "_");
@@ -126,7 +128,7 @@ namespace Bootstrap
                     Loaded = true;
                 }
             }
-            if (!Loaded)
+            if (plugin == null)
             {
                 plugin = this.load_PluginFromPluginFiles(basename);
                 Loaded = true;
@@ -190,9 +192,9 @@ namespace Bootstrap
         /// key, where Control.Install writes it, or else from the current thread culture; it is
         /// lowercased into Command.LanguageCode. The matching
         /// "Locale_&lt;code&gt;" library is then loaded, with "en-us" as the fallback. RegistryCode
-        /// is read from the Locale value of two vendor keys under Software, where the second key,
-        /// when present, overrides the first; if neither supplies a value, RegistryCode is derived
-        /// from the language code.
+        /// is read from the Locale value of two vendor keys under Software, where the second key's
+        /// value, when present, overrides the first; if neither supplies a value, RegistryCode is
+        /// derived from the language code.
         /// </summary>
         public InstallerCommon.Locale invoke_Locale_Initialize(string _language = null)
         {
@@ -204,12 +206,15 @@ namespace Bootstrap
                         String InstalledKey = "Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{95129D61-FF52-4FA8-A403-3E31FC5D9696}";
                         RegistryKey Reginstalled = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).OpenSubKey(InstalledKey, true);
                         Command.LanguageCode = Reginstalled?.GetValue("InstallLanguage")?.ToString();
+                        Reginstalled?.Close();
                         Reginstalled = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).OpenSubKey("Software\\Phoenix360", true);
                         if (Reginstalled != null)
                             returnObject.RegistryCode = Reginstalled.GetValue("Locale") == null ? null : Reginstalled.GetValue("Locale").ToString();
+                        Reginstalled?.Close();
                         Reginstalled = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).OpenSubKey("Software\\talnenia technologies", true);
-                        if (Reginstalled != null)
+                        if (Reginstalled?.GetValue("Locale") != null)
                             returnObject.RegistryCode = Reginstalled.GetValue("Locale") == null ? null : Reginstalled.GetValue("Locale").ToString();
+                        Reginstalled?.Close();
                     }
                 }
                 catch

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Resources;
 using Xunit;
 
@@ -25,6 +26,17 @@ namespace Bootstrap.Tests
             Assert.Equal("Cleanup", Resolve("Cleanup"));
             Assert.Null(Resolve("Cleanup.resources, Version=1.0.0.0, Culture=en-US, PublicKeyToken=null"));
             Assert.Null(Resolve("NoSuchLibrary"));
+        }
+
+        [Fact]
+        public void OnePluginLoadsASecondLibraryNotYetInTheDomain()
+        {
+            // As the locale's fallback to en-us does after a library whose type did not serve.
+            BootstrapPlugin plugin = new BootstrapPlugin("Locale");
+            MethodInfo initialize = typeof(BootstrapPlugin).GetMethod("InitializePluginBasicTypeModule", BindingFlags.NonPublic | BindingFlags.Instance);
+            initialize.Invoke(plugin, new object[] { "Branding", null });
+            initialize.Invoke(plugin, new object[] { "Locale_en-us", "LocaleControl" });
+            Assert.Equal("Locale_en_us.LocaleControl", plugin.PluginType.FullName);
         }
 
         [Fact]
