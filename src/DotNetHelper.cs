@@ -146,15 +146,16 @@ namespace Bootstrap
                 ProcessStartInfo processInfo = new ProcessStartInfo(PreReqEXE);
                 processInfo.Arguments = args;
                 processInfo.CreateNoWindow = true;
-                processInfo.UseShellExecute = false;
+                processInfo.UseShellExecute = true;
                 processInfo.RedirectStandardError = false;
                 processInfo.RedirectStandardOutput = false;
                 processInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 processInfo.Verb = "runas";
                 // EnableRaisingEvents is what makes Exited fire; the handler then marks the
-                // runtime as installed, whatever the process's exit code.
+                // runtime as installed, whatever the process's exit code, and deletes the
+                // installer, which cannot be deleted while it runs.
                 Process process = new Process() { StartInfo = processInfo, EnableRaisingEvents = true };
-                process.Exited += (sender, e) => { DotNetInstalled = true; };
+                process.Exited += (sender, e) => { DotNetInstalled = true; try { File.Delete(PreReqEXE); } catch { } };
                 process.Start();
             }
             catch
