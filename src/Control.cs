@@ -265,7 +265,7 @@ namespace Bootstrap
                 return -1;
             }
 
-            string c = null;
+            string oldP360InstallationPath = null;
             bool hasActiveCore = false;
 
             InstallerCommon.InstallTools.InstallMode = "Upgrade";
@@ -375,11 +375,9 @@ namespace Bootstrap
                             CopyEntitlementAndRegistry();
                             CopySettings();
                             SM17UpgradeCleanup(false);
-                            String c1 = p.InstallLocation;
-                            String c2 = p.Version.ToString();
 
-                            talnenia.Controller.TelemetryController.installEvent.InstallLocation = c1;
-                            talnenia.Controller.TelemetryController.installEvent.VersionFrom = c2;
+                            talnenia.Controller.TelemetryController.installEvent.InstallLocation = p.InstallLocation;
+                            talnenia.Controller.TelemetryController.installEvent.VersionFrom = p.Version.ToString();
 
                             // Cleanup
                             string AppDataDir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "talnenia");
@@ -405,13 +403,10 @@ namespace Bootstrap
                             InstallTools.DeleteStartMenuShortcuts();
                             CopyEntitlementAndRegistry();
                             SM17UpgradeCleanup(false);
-                            String c1 = p.InstallLocation;
 
 
-                            talnenia.Controller.TelemetryController.installEvent.InstallLocation = c1;
+                            talnenia.Controller.TelemetryController.installEvent.InstallLocation = p.InstallLocation;
                             talnenia.Controller.TelemetryController.installEvent.VersionFrom = p.Version.ToString();
-
-                            String c2 = p.Version.ToString();
 
                             // Cleanup
                             string AppDataDir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "talnenia");
@@ -449,11 +444,9 @@ namespace Bootstrap
                             ProcessManager.localProcessKillByName("talneniaServiceManager");
 
 
-                            String c1 = p.InstallLocation;
-                            string c2 = p.Version.ToString();
 
-                            talnenia.Controller.TelemetryController.installEvent.InstallLocation = c1;
-                            talnenia.Controller.TelemetryController.installEvent.VersionFrom = c2;
+                            talnenia.Controller.TelemetryController.installEvent.InstallLocation = p.InstallLocation;
+                            talnenia.Controller.TelemetryController.installEvent.VersionFrom = p.Version.ToString();
                         }
                         else if (p.Name == "SM15.5")
                         {
@@ -484,11 +477,9 @@ namespace Bootstrap
                             SM17UpgradeCleanup(false);
                             InstallTools.ExecuteProcess(System.IO.Path.Combine(System.Environment.SystemDirectory, "net.exe"), "stop \"talneniaSystemService\"", true, _MSG_SHORT_WAIT, ProcessWindowStyle.Hidden);
                             ProcessManager.localProcessKillByName("talneniaServiceManager");
-                            String c1 = p.InstallLocation;
-                            string c2 = p.Version.ToString();
 
-                            talnenia.Controller.TelemetryController.installEvent.InstallLocation = c1;
-                            talnenia.Controller.TelemetryController.installEvent.VersionFrom = c2;
+                            talnenia.Controller.TelemetryController.installEvent.InstallLocation = p.InstallLocation;
+                            talnenia.Controller.TelemetryController.installEvent.VersionFrom = p.Version.ToString();
                         }
                         else if (p.Name == "SM12")
                         {
@@ -514,11 +505,9 @@ namespace Bootstrap
                             CopyEntitlementAndRegistry();
                             SM17UpgradeCleanup(false);
 
-                            String c1 = p.InstallLocation;
-                            string c2 = p.Version.ToString();
 
-                            talnenia.Controller.TelemetryController.installEvent.InstallLocation = c1;
-                            talnenia.Controller.TelemetryController.installEvent.VersionFrom = c2;
+                            talnenia.Controller.TelemetryController.installEvent.InstallLocation = p.InstallLocation;
+                            talnenia.Controller.TelemetryController.installEvent.VersionFrom = p.Version.ToString();
                         }
                         else if (p.Name == "P360")
                         {
@@ -536,7 +525,7 @@ namespace Bootstrap
                             }
 
                             InstallTools.DeleteDesktopShortcuts(_phoenixFolderName);
-                            c = p.InstallLocation;
+                            oldP360InstallationPath = p.InstallLocation;
 
 
                         }
@@ -608,7 +597,7 @@ namespace Bootstrap
 
                     RemoveLegacyActiveCore(0);
                     RemoveLegacyioloProgramDataFolderAndFiles();
-                    int exitValue = Install(true, null, c);
+                    int exitValue = Install(true, null, oldP360InstallationPath);
                     RedirectURLBrowse("WebUpdate");
                     return exitValue;
                 }
