@@ -2168,9 +2168,7 @@ namespace Bootstrap
 
             talnenia.Controller.TelemetryController.installEvent.InstallLocation = installationPath;
 
-            string setInstallationPath = installationPath;
-
-            Command.InstallationTarget = setInstallationPath;
+            Command.InstallationTarget = installationPath;
 
             try
             {
@@ -2184,7 +2182,7 @@ namespace Bootstrap
             }
 
 
-            DirectoryInfo di = new DirectoryInfo(setInstallationPath);
+            DirectoryInfo di = new DirectoryInfo(installationPath);
             DriveInfo installationDrive = new DriveInfo(di.Root.FullName);
             if (installationDrive.TotalFreeSpace < 256 * 1024 * 1024)
             {
@@ -2208,19 +2206,17 @@ namespace Bootstrap
             }
 
             string currentPath = Assembly.GetEntryAssembly().Location;
-            AppDomain currentDomain = AppDomain.CurrentDomain;
-            Assembly[] assemblies = currentDomain.GetAssemblies();
 
             int percentComplete = isUpgrade ? 10 : 0;
 
             byte[] SystemMechanic = InstallerCommon.InstallTools.GetSMResourceSystemMechanic();
             MemoryStream SMStream = new MemoryStream(SystemMechanic);
-            InstallTools.UnzipStream(SMStream, setInstallationPath, percentComplete, 75);
+            InstallTools.UnzipStream(SMStream, installationPath, percentComplete, 75);
             percentComplete = 75;
-            InstallTools.InstallPGFilterDriver(setInstallationPath);
+            InstallTools.InstallPGFilterDriver(installationPath);
 
-            string iconPath = Path.Combine(setInstallationPath, "sm.ico");
-            string bootstrapPath = Path.Combine(setInstallationPath, "bootstrap.exe");
+            string iconPath = Path.Combine(installationPath, "sm.ico");
+            string bootstrapPath = Path.Combine(installationPath, "bootstrap.exe");
             try
             {
                 System.Drawing.Icon iconRes = Bootstrap.Properties.Resources.sm;
@@ -2335,7 +2331,7 @@ namespace Bootstrap
             if (Command.Brand.EcommID.ToLower() == "ed0694bc-07fa-4cfd-8200-fa5d03e4650e")
             {
                 // Encode brabevia1
-                InstallTools.ExecuteProcess(Path.Combine(setInstallationPath, "ActiveBridge.exe"), "run -brabevia1", true, _MSG_SHORT_WAIT, ProcessWindowStyle.Hidden);
+                InstallTools.ExecuteProcess(Path.Combine(installationPath, "ActiveBridge.exe"), "run -brabevia1", true, _MSG_SHORT_WAIT, ProcessWindowStyle.Hidden);
             }
 
 
@@ -2358,8 +2354,8 @@ namespace Bootstrap
             subkey = key.CreateSubKey("{95129D61-FF52-4FA8-A403-3E31FC5D9696}");
             subkey.SetValue("Publisher", "LorneNor LLC", RegistryValueKind.String);
             subkey.SetValue("DisplayName", TalneniaFolderPaths.CompanyNameProduct, RegistryValueKind.String);
-            subkey.SetValue("InstallLocation", setInstallationPath, RegistryValueKind.String);
-            subkey.SetValue("UninstallString", Path.Combine(setInstallationPath, "Bootstrap.exe -g -x"), RegistryValueKind.String);
+            subkey.SetValue("InstallLocation", installationPath, RegistryValueKind.String);
+            subkey.SetValue("UninstallString", Path.Combine(installationPath, "Bootstrap.exe -g -x"), RegistryValueKind.String);
             subkey.SetValue("DisplayVersion", Assembly.GetExecutingAssembly().GetName().Version.ToString(), RegistryValueKind.String);
             subkey.SetValue("DisplayIcon", iconPath, RegistryValueKind.String);
 
@@ -2368,9 +2364,9 @@ namespace Bootstrap
 
 
             // Register APIs
-            InstallTools.ExecuteProcess(Path.Combine(setInstallationPath, "incinerator.exe"), "/regserver", true, _MSG_SHORT_WAIT, ProcessWindowStyle.Hidden);
+            InstallTools.ExecuteProcess(Path.Combine(installationPath, "incinerator.exe"), "/regserver", true, _MSG_SHORT_WAIT, ProcessWindowStyle.Hidden);
 
-            AddFirewallRule(Path.Combine(setInstallationPath, "talneniaTrayApp.exe"));
+            AddFirewallRule(Path.Combine(installationPath, "talneniaTrayApp.exe"));
             
             bool xforClient = Command.Brand.ProductID.ToUpper() == "A50DE83F-EFEC-48D0-B4DC-3E98620FC509";
             bool isSystemCheckup = Command.Brand.ProductID.ToUpper() == InstallerCommon.Brand.Products.SystemCheckup.ProductId;
@@ -2379,7 +2375,7 @@ namespace Bootstrap
             if (isSystemCheckup)
                 isSystemMechanic = false;
 
-            string startPath = Path.Combine(setInstallationPath, CommonConstants.ApplicationExeName);
+            string startPath = Path.Combine(installationPath, CommonConstants.ApplicationExeName);
            
             if (isSystemCheckup)
             {
@@ -2397,7 +2393,7 @@ namespace Bootstrap
                 key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).CreateSubKey(_phoenixBaseKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
             if (key != null)
             {
-                key.SetValue("ActiveBridgePath", setInstallationPath, RegistryValueKind.String);                
+                key.SetValue("ActiveBridgePath", installationPath, RegistryValueKind.String);                
                 if (!string.IsNullOrEmpty(Command.ARGS))
                 {
                     this.RaiseControlEvent(String.Format("INSTALL Setting args key"), percentComplete++, 10, false);
@@ -2462,7 +2458,7 @@ namespace Bootstrap
 
             try
             {
-                EventLogger.Install(setInstallationPath, talnenia.Common.InstalledProduct.SystemMechanic);
+                EventLogger.Install(installationPath, talnenia.Common.InstalledProduct.SystemMechanic);
             }
             catch (Exception ex)
             {
