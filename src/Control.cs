@@ -100,9 +100,7 @@ namespace Bootstrap
 
             // Terminate SSTray
 
-            String AbortEvent = CommonConstants._SSTrayAbortEvent;
-            EventWaitHandle MyAbortEvent;
-            MyAbortEvent = new EventWaitHandle(false, EventResetMode.ManualReset, AbortEvent);            
+            EventWaitHandle MyAbortEvent = new EventWaitHandle(false, EventResetMode.ManualReset, CommonConstants._SSTrayAbortEvent);
             MyAbortEvent.Set();
 
             DateTime procStart = DateTime.Now;
@@ -128,9 +126,7 @@ namespace Bootstrap
 
             // Inform TrayApp to terminate
 
-            String AbortEvent = CommonConstants._SSTrayAbortEvent;
-            EventWaitHandle MyAbortEvent;
-            MyAbortEvent = new EventWaitHandle(false, EventResetMode.ManualReset, AbortEvent);            
+            EventWaitHandle MyAbortEvent = new EventWaitHandle(false, EventResetMode.ManualReset, CommonConstants._SSTrayAbortEvent);
             MyAbortEvent.Set();
 
             // Wait for TrayApp to terminate. If not patiently, terminate it by force
@@ -194,10 +190,7 @@ namespace Bootstrap
                 foreach (Process process in Process.GetProcessesByName(processName))
                 {
                     // Do not get further processes running on current process
-                    int pid = process.Id;
-                    int? curPid = Process.GetCurrentProcess()?.Id;
-
-                    if (pid != curPid)
+                    if (process.Id != Process.GetCurrentProcess().Id)
                         process.Kill();
                 }
 
@@ -1004,10 +997,8 @@ namespace Bootstrap
 
                                     try
                                     {
-                                        var fileName = msiexecPath;
-                                        var arg = arguments;
-                                        InstallTools.ExecuteProcess(fileName, arg, true, _MSG_SHORT_WAIT, ProcessWindowStyle.Hidden);
-                                        this.RaiseControlEvent(String.Format("UNINSTALL AVService: {0} {1}", fileName, arg), 0, 10, false);
+                                        InstallTools.ExecuteProcess(msiexecPath, arguments, true, _MSG_SHORT_WAIT, ProcessWindowStyle.Hidden);
+                                        this.RaiseControlEvent(String.Format("UNINSTALL AVService: {0} {1}", msiexecPath, arguments), 0, 10, false);
                                     }
                                     catch (Exception ex)
                                     {
@@ -1317,7 +1308,7 @@ namespace Bootstrap
 
                     InstallTools.ExecuteProcess(file, args, true, _MSG_SHORT_WAIT, ProcessWindowStyle.Hidden);
 
-                    this.RaiseControlEvent(String.Format("UNINSTALL Unregistered Assembly: {0}", System.IO.Path.Combine(folderName, "ActiveCore", "ABController.dll")), (percentdone == 0) ? 0 : percentdone++, 10, false);
+                    this.RaiseControlEvent(String.Format("UNINSTALL Unregistered Assembly: {0}", abControllerDllPath), (percentdone == 0) ? 0 : percentdone++, 10, false);
                 }
             }
             catch (Exception ex)
