@@ -1489,11 +1489,11 @@ namespace Bootstrap
             DisableTasks();
             InstallTools.RemoveLegacyUninstallEntryProduct("{95129D61-FF52-4FA8-A403-3E31FC5D9696}", false);
 
-            string commonAppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), _iolotechnologiesFolderName);
+            string programFilesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), _iolotechnologiesFolderName);
 
             if (Command.DetectedProductsList.Count == 0)
             {
-                InstallTools.RecursiveDelete(new System.IO.DirectoryInfo(commonAppDataPath), 0, true);
+                InstallTools.RecursiveDelete(new System.IO.DirectoryInfo(programFilesPath), 0, true);
             }
             InstallTools.RecursiveDelete(new System.IO.DirectoryInfo(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "PrivacyGuardian ")), 0, true);
 
