@@ -166,8 +166,8 @@ namespace Bootstrap
 
         private void DispatcherUnhandledExceptionCallback(object sender, DispatcherUnhandledExceptionEventArgs args)
         {
-            Exception Exception = args.Exception;
-            SMCommon.Telemetry.Active.TrackException(Exception);
+            Exception exception = args.Exception;
+            SMCommon.Telemetry.Active.TrackException(exception);
             string LogMessageSnippet = "";
             if (File.Exists(Command.LogFile))
             {
@@ -191,8 +191,8 @@ namespace Bootstrap
                 }
             }
             TelemetryController.installEvent.InstallResult = InstallResult.Failure;
-            Command.RecordTelemetryEvent("CRASH", String.Format("{0}:\n{1}\n{2}\n{3}", Exception.Message, Exception.StackTrace, Exception.ToString(), LogMessageSnippet), "", false, false);
-            Command.AppendToLog(String.Format("CRASH {0}:\n{1}\n{2}\n{3}", Exception.Message, Exception.StackTrace, Exception.ToString(), LogMessageSnippet));
+            Command.RecordTelemetryEvent("CRASH", String.Format("{0}:\n{1}\n{2}\n{3}", exception.Message, exception.StackTrace, exception.ToString(), LogMessageSnippet), "", false, false);
+            Command.AppendToLog(String.Format("CRASH {0}:\n{1}\n{2}\n{3}", exception.Message, exception.StackTrace, exception.ToString(), LogMessageSnippet));
 
             // Marking the exception handled stops WPF's default crash behaviour, and
             // Bootstrap_Exit then ends the process with -1.
