@@ -90,9 +90,7 @@ namespace Bootstrap
                 // assembly.
                 if (ResourceNameCache.Contains(key))
                 {
-                    object obj = Bootstrap.Properties.Resources.ResourceManager.GetObject(key);
-
-                    return Assembly.Load((byte[])obj);
+                    return Assembly.Load((byte[])Bootstrap.Properties.Resources.ResourceManager.GetObject(key));
                 }
                 else
                     throw new Exception();
@@ -183,7 +181,7 @@ namespace Bootstrap
         {
             // The instance is discarded; the call only forces the installer library to load and
             // runs its constructor.
-            var x = new InstallerCommon.InstallTools();
+            new InstallerCommon.InstallTools();
         }
 
         /// <summary>
@@ -267,8 +265,7 @@ namespace Bootstrap
         private Assembly load_PluginFromPluginFiles(string basename)
         {
             basename = basename.Replace('-', '_');
-            object obj = Bootstrap.Properties.Resources.ResourceManager.GetObject(basename);
-            return Assembly.Load((byte[])obj);
+            return Assembly.Load((byte[])Bootstrap.Properties.Resources.ResourceManager.GetObject(basename));
         }
 
         public InstallerCommon.Brand invoke_Branding_Initialize()
