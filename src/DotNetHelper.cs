@@ -105,12 +105,12 @@ namespace Bootstrap
         /// </summary>
         public static void InstallPreReq(byte[] resourceProperty, string args = "")
         {
-            String tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), TalneniaFolderPaths.CompanyNameFolder);
-            string PreReqEXE = System.IO.Path.Combine(tempPath, Guid.NewGuid().ToString() + ".exe");
+            String companyFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), TalneniaFolderPaths.CompanyNameFolder);
+            string PreReqEXE = System.IO.Path.Combine(companyFolder, Guid.NewGuid().ToString() + ".exe");
             try
             {
-                if (!Directory.Exists(tempPath))
-                    Directory.CreateDirectory(tempPath);
+                if (!Directory.Exists(companyFolder))
+                    Directory.CreateDirectory(companyFolder);
 
                 // A new GUID name practically never exists already; if it does and cannot be
                 // deleted, a second GUID name is used.
@@ -122,7 +122,7 @@ namespace Bootstrap
                     }
                     catch
                     {
-                        PreReqEXE = System.IO.Path.Combine(tempPath, Guid.NewGuid().ToString() + ".exe");
+                        PreReqEXE = System.IO.Path.Combine(companyFolder, Guid.NewGuid().ToString() + ".exe");
                     }
 
                 try
