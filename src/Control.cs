@@ -144,6 +144,7 @@ namespace Bootstrap
             }
 
             MyAbortEvent.Reset();
+            MyAbortEvent.Close();
         }
 
         public static void StopPGGateway(bool upgrading = false){
